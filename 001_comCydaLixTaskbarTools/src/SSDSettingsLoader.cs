@@ -2,6 +2,7 @@ using System.Xml;
 using System.Net;
 using System.IO;
 using System;
+using System.Configuration;
 
 namespace com.CydaLix.Taskbar.Tools
 {
@@ -18,6 +19,7 @@ namespace com.CydaLix.Taskbar.Tools
         private const string SERVER_ELEM = "hostname";
         private const string SSL_ELEM = "usingSSL";
         private const string PORT_ELEM = "port";
+        private static readonly string SsdServer = ConfigurationManager.AppSettings["SSDServer"] ?? SSD_SERVER;
 
         /// <summary>
         /// Returns false on empty ID, null settings, no response, nonzero responseCode or missing
@@ -96,7 +98,7 @@ namespace com.CydaLix.Taskbar.Tools
             {
                 WebClient client = new WebClient();
                 // The ID is appended to the query string without URL encoding.
-                using (Stream responseStream = client.OpenRead(SSD_SERVER + serverId))
+                using (Stream responseStream = client.OpenRead(SsdServer + serverId))
                 {
                     if (responseStream == null)
                     {

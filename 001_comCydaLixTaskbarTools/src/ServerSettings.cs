@@ -81,7 +81,7 @@ namespace com.CydaLix.Taskbar.Tools
                         break;
 
                     case ServerType.ISA:
-                        str += "PINsafeISAFilter.dll";
+                        str += "/PINsafeISAFilter.dll";
                         break;
                 }
                 return str;

@@ -83,9 +83,9 @@ namespace com.CydaLix.Taskbar.Tools
             get; set;
         }
 
-        public int ImageLocationX { get { return imageLocationX; } set { imageLocationX = value; } }
+        public int ImageLocationX { get { return imageLocationX; } set { imageLocationX = value; Loader.UpdateImageLocationX(value); } }
 
-        public int ImageLocationY { get { return imageLocationY; } set { imageLocationY = value; } }
+        public int ImageLocationY { get { return imageLocationY; } set { imageLocationY = value; Loader.UpdateImageLocationY(value); } }
 
         public double ImageScale { get { return imageScale; } set { imageScale = value; } }
 
@@ -224,10 +224,10 @@ namespace com.CydaLix.Taskbar.Tools
         public void MoveServerUp(int idx)
         {
             ServerSettings curr = this[idx];
-            servers[idx] = servers[idx - 1];
+            servers.RemoveAt(idx);
+            servers.Insert(idx - 1, curr.Name, curr);
             this[idx].Index = idx;
             curr.Index = idx - 1;
-            servers[idx - 1] = curr;
         }
 
         /// <summary>
@@ -236,10 +236,10 @@ namespace com.CydaLix.Taskbar.Tools
         public void MoveServerDown(int idx)
         {
             ServerSettings curr = this[idx];
-            servers[idx] = servers[idx + 1];
+            servers.RemoveAt(idx);
+            servers.Insert(idx + 1, curr.Name, curr);
             this[idx].Index = idx;
             curr.Index = idx + 1;
-            servers[idx + 1] = curr;
         }
 
         /// <summary>
