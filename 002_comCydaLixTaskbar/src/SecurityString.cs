@@ -212,10 +212,11 @@ namespace com.CydaLix.Taskbar
         private void ResetDisplay()
         {
             // A zero OriginalWidth means no image has been loaded yet, so the form keeps its
-            // current size.
+            // current size until the first image comes.
             if (swivelImage.OriginalWidth == 0)
             {
-                return; //No security string image has been loaded, so return
+                RefreshImage(); //No security string image has been loaded yet: a first one lays the form out through ImageChanged
+                return;
             }
 
             double scalingFactor = settings.ImageScale;
@@ -500,9 +501,13 @@ namespace com.CydaLix.Taskbar
         public bool RefreshImage()
         {
             // Stop then Start restarts the auto-close countdown, so the window closes CloseDelay
-            // seconds after the last refresh (120000 ms by default).
-            closeTimer.Stop();
-            closeTimer.Start();
+            // seconds after the last refresh (120000 ms by default); a CloseDelay of zero or less
+            // leaves auto-close off.
+            if (settings.CloseDelay > 0)
+            {
+                closeTimer.Stop();
+                closeTimer.Start();
+            }
             try
             {
                 if (showUser)
@@ -789,15 +794,15 @@ namespace com.CydaLix.Taskbar
         {
             RefreshImage();
 
-            // before_closing always starts the program. when_closing starts it only if no process
+            // Always starts the program every time. OnNotFound starts it only if no process
             // with the same name is running.
             switch (settings.ProgramRunType)
             {
-                case RunType.before_closing:
+                case RunType.Always:
                     RunExternalProgram();
                     break;
                 
-                case RunType.when_closing:
+                case RunType.OnNotFound:
                     string fileName = settings.ProgramToRun;
                     if (fileName != null && !"".Equals(fileName))
                     {
@@ -858,16 +863,19 @@ namespace com.CydaLix.Taskbar
         private void ImgTuringClick(object sender, EventArgs e)
         {
             ImageType = ImageType.turing;
+            RefreshImage();
         }
 
         private void ImgIndexClick(object sender, EventArgs e)
         {
             ImageType = ImageType.index;
+            RefreshImage();
         }
 
         private void ImgStringClick(object sender, EventArgs e)
         {
             ImageType = ImageType.passmark;
+            RefreshImage();
         }
 
         private void RunExternalProgram()

@@ -41,6 +41,7 @@ namespace com.CydaLix.Taskbar
             // opening a second.
             SecurityString ss = SecurityString.GetInstance(settings);
             ss.ServerName = ((ServerSettings)lstServers.SelectedItem).Name;
+            ss.CloseDelay = settings.CloseDelay;
             // Showing the form lays it out and downloads through its Shown handler. An already
             // visible form is just refreshed.
             if (!ss.Visible)

@@ -40,11 +40,10 @@ namespace com.CydaLix.Taskbar
 		private MenuItem mnuGetMessage;
 		private MenuItem menuItem5;
 
-	    public SwivelTaskbar()
+	    public SwivelTaskbar(Settings settings)
 		{
 			InitializeComponent();
-			settings = new Settings();
-			settings.Load();
+			this.settings = settings;
 			UpdateMenu();
 		}
 		
@@ -292,10 +291,10 @@ namespace com.CydaLix.Taskbar
 
 					case 'i':
 						if( args.Length > 1 ) filename = args[1];
-						if( filename == null ) ImportSettings();
+						if( filename == null ) ImportSettings()?.Save();
 						else if( filename.StartsWith("sid=", StringComparison.OrdinalIgnoreCase) )
                             LoadFromSSD(filename.Substring(4));
-						else ImportSettings(filename);
+						else ImportSettings(filename)?.Save();
                         break;
 
 					case 'c':
@@ -327,8 +326,7 @@ namespace com.CydaLix.Taskbar
                     MessageBox.Show(Resources.Already_Running, Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
-                CheckSettings(useRegistry);
-                StartTaskbar();
+                StartTaskbar(CheckSettings(useRegistry) ?? new Settings());
 			}
 			// Keeps the mutex alive until Main returns; otherwise it could be collected while the
 			// message loop runs and a second instance could start.
@@ -360,7 +358,7 @@ namespace com.CydaLix.Taskbar
             if( !settings.Configured )
             {
                 string autofile = Application.ExecutablePath;
-                autofile = autofile.Substring(0, autofile.LastIndexOf('\\') + 1);
+                autofile = autofile.Substring(0, autofile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 autofile += DEFAULT_SETTINGS_FILE;
                 if( File.Exists(autofile) )
                 {
@@ -392,16 +390,14 @@ namespace com.CydaLix.Taskbar
 		private static void ClearRegistry()
 		{
 			var settings = new Settings();
-			settings.Delete();
+			settings.DeleteSettings();
 		}
 
 		private static Settings ImportSettings(string filename)
 		{
 			try
 			{
-			    Settings settings = Settings.ImportSettings(filename);
-			    settings.Save();
-			    return settings;
+			    return Settings.ImportSettings(filename);
 			}
 			catch(Exception)
 			{
@@ -467,7 +463,7 @@ namespace com.CydaLix.Taskbar
 
 		    if (!settings.Configured)
 		    {
-		        SettingsForm form = new SettingsForm();
+		        SettingsForm form = new SettingsForm(settings);
 		        if( form.ShowDialog() != DialogResult.OK || !form.Configured )
 		            return;
 		    }
@@ -495,9 +491,9 @@ namespace com.CydaLix.Taskbar
 			Application.Run(new ServersForm());
 		}
 
-		private static void StartTaskbar()
+		private static void StartTaskbar(Settings settings)
 		{
-			taskbar = new SwivelTaskbar();
+			taskbar = new SwivelTaskbar(settings);
 			// The form is never shown; the ApplicationContext keeps the message loop alive for the
 			// tray icon and menu.
 			context = new ApplicationContext();
@@ -511,7 +507,7 @@ namespace com.CydaLix.Taskbar
 
 		private void GetImageItemClick(object sender, EventArgs e)
 		{
-			GetImageItem(sender, Image.ImageType.NOT_SPECIFIED);
+			GetImageItem(sender, Image.ImageType.turing);
 		}
 
 		private void GetImageItem(object sender, Image.ImageType imgType)
@@ -550,13 +546,14 @@ namespace com.CydaLix.Taskbar
 			image.ServerName = server;
 			image.Username = username;
 		    image.ImageType = imgType;
+		    image.CloseDelay = settings.CloseDelay;
 			if( image.RefreshImage() )
 			{
                 RunType type = settings.ProgramRunType;
                 string prog = settings.ProgramToRun;
                 // With no program configured, nothing is launched whatever the run type.
-                if (String.IsNullOrEmpty(prog)) type = RunType.DoNotRun;
-				if( type == RunType.RunIfNotRunning )
+                if (String.IsNullOrEmpty(prog)) type = RunType.Never;
+				if( type == RunType.OnNotFound )
 				{
 					// The process name is the file name without path and extension, e.g.
 					// "C:\\Apps\\vpn.exe" gives "vpn", as GetProcessesByName expects.
@@ -568,15 +565,15 @@ namespace com.CydaLix.Taskbar
 					if( pl.Length == 0 ) 
 						RunExternalProgram();
 				}
-				else if( type == RunType.RunBeforeOpen )
+				else if( type == RunType.Always )
 				{
 					RunExternalProgram();
 				}
-			    // RunAfterOpen launches the program just before the modal dialog, and only when
+			    // OnShow launches the program just before the modal dialog, and only when
 			    // the image is not already visible.
 			    if( !image.Visible )
 			    {
-			        if( type == RunType.RunAfterOpen ) RunExternalProgram();
+			        if( type == RunType.OnShow ) RunExternalProgram();
 			        image.ShowDialog();
 			    }
 			}
@@ -701,12 +698,12 @@ namespace com.CydaLix.Taskbar
 
 		private void MnuGetIndexClick(object sender, EventArgs e)
 		{
-			GetImageItem(sender, Image.ImageType.REQUEST_IMAGE_ONLY);
+			GetImageItem(sender, Image.ImageType.index);
 		}
 
 		private void MnuGetMessageClick(object sender, EventArgs e)
 		{
-			GetImageItem(sender, Image.ImageType.REQUEST_MESSAGE);
+			GetImageItem(sender, Image.ImageType.passmark);
 		}
 	}
 }
