@@ -724,8 +724,10 @@ namespace com.CydaLix.Taskbar
 
         private void SecurityStringFormClosed(object sender, FormClosedEventArgs e)
         {
-            // Clears the shared instance so the next GetInstance builds a new form.
+            // Clears the shared instance so the next GetInstance builds a new form, and stops this
+            // one's auto-close timer, which Mono would otherwise stop from the finalizer at exit and hang.
             instance = null;
+            closeTimer.Stop();
         }
 
         private void MnuShowUserClick(object sender, EventArgs e)
