@@ -134,20 +134,44 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs start, which runs a message loop, calling step whenever the loop is idle.
+        /// Runs start, which runs a message loop (or a modal one), calling step every 100 ms from it.
         /// </summary>
-        public static void RunWithIdle(Action start, Action step)
+        public static void RunWithTimer(Action start, Action step)
         {
-            EventHandler idle = (sender, e) => step();
-            Application.Idle += idle;
-            try
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
+                var watch = Stopwatch.StartNew();
+                timer.Tick += (sender, e) =>
+                {
+                    step();
+                    if (watch.ElapsedMilliseconds > 30000)
+                    {
+                        timer.Stop();
+                        foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                        {
+                            form.Close();
+                        }
+                    }
+                };
+                timer.Start();
                 start();
             }
-            finally
-            {
-                Application.Idle -= idle;
-            }
+        }
+
+        /// <summary>
+        /// A script that writes its arguments to the file "ran" beside it, for the program to run.
+        /// </summary>
+        public static string MarkerScript()
+        {
+            string script = Path.Combine(NewFolder(), "marker.sh");
+            File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/ran\"\n");
+            Process.Start("chmod", "+x " + StubServerFixture.Quote(script)).WaitForExit();
+            return script;
+        }
+
+        public static bool Ran(string script, int milliseconds)
+        {
+            return WaitUntil(() => File.Exists(Path.Combine(Path.GetDirectoryName(script), "ran")), milliseconds);
         }
 
         public static T OpenForm<T>() where T : Form
