@@ -116,9 +116,10 @@ namespace StubServer
 
         private static byte[] Draw(string text)
         {
-            using (var bitmap = new Bitmap(280, 60))
-            using (Graphics graphics = Graphics.FromImage(bitmap))
             using (var font = new Font(FontFamily.GenericMonospace, 18, FontStyle.Bold))
+            using (var measure = new Bitmap(1, 1))
+            using (var bitmap = new Bitmap(Math.Max(280, (int)Graphics.FromImage(measure).MeasureString(text, font).Width + 16), 60))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
             using (var stream = new MemoryStream())
             {
                 graphics.Clear(Color.White);

@@ -93,6 +93,8 @@ namespace com.CydaLix.Taskbar
             // Every image change, whether a load or a rescale, lays the form out again through
             // ResetDisplay.
             swivelImage.ImageChanged += ResetDisplay;
+            // The image fills the window, so its double-click is the window's.
+            swivelImage.DoubleClick += SecurityStringDoubleClick;
             pnlImage.Controls.Add(swivelImage);
             // The panel size from the designer (300 x 81) is captured before any rescale. It is
             // the minimum image area used by ResetDisplay.
@@ -215,7 +217,12 @@ namespace com.CydaLix.Taskbar
             // current size until the first image comes.
             if (swivelImage.OriginalWidth == 0)
             {
-                RefreshImage(); //No security string image has been loaded yet: a first one lays the form out through ImageChanged
+                //No security string image has been loaded yet: fetch the first one, unless a fetch has
+                //already failed and been reported; a loaded image lays the form out through ImageChanged
+                if (lastEvent == Guid.Empty)
+                {
+                    RefreshImage();
+                }
                 return;
             }
 
@@ -476,6 +483,7 @@ namespace com.CydaLix.Taskbar
             this.Controls.Add(this.pnlUser);
             this.FormBorderStyle = FormBorderStyle.None;
             this.Icon = (Icon)resources.GetObject("$this.Icon");
+            this.KeyPreview = true;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "SecurityString";
