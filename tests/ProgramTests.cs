@@ -363,19 +363,20 @@ namespace Tests
         }
 
         [Fact]
-        public void UnknownOptionShowsTheHelp()
+        public void UnknownOptionShowsTheHelpUntilItsCloseButton()
         {
-            bool shown = false;
+            bool shown = false, closed = false;
             Support.RunWithTimer(() => Support.Call(typeof(SwivelTaskbar), "Main", new object[] { new[] { "-x" } }), () =>
             {
                 var help = Support.OpenForm<HelpForm>();
-                if (help != null)
+                if (help != null && !shown)
                 {
                     shown = true;
-                    help.Close();
+                    Support.Field<Button>(help, "btnClose").PerformClick();
+                    closed = !help.Visible;
                 }
             });
-            Assert.True(shown);
+            Assert.True(shown && closed);
         }
 
         [Fact]

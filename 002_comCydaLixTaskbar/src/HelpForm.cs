@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -14,6 +15,13 @@ namespace com.CydaLix.Taskbar
         public HelpForm()
         {
             InitializeComponent();
+        }
+
+        private void BtnCloseClick(object sender, EventArgs e)
+        {
+            // Shown by Application.Run as well as modally: a modeless form does not close on its
+            // DialogResult alone.
+            Close();
         }
 
         private void InitializeComponent()
@@ -51,6 +59,7 @@ namespace com.CydaLix.Taskbar
             this.btnClose.TabIndex = 1;
             this.btnClose.Text = "Close";
             this.btnClose.UseVisualStyleBackColor = true;
+            this.btnClose.Click += BtnCloseClick;
             // 
             // HelpForm
             // 
