@@ -200,10 +200,12 @@ namespace Tests
             Assert.True(stub.HasLine("/pinsafe/image.asp user=select"));
         }
 
-        [Fact]
-        public void ServerSettingsOkSavesTheServersAndTheMenuFollows()
+        /// <summary>
+        /// Opens Server Settings from the tray menu, lets edit work on the dialog once, and gives
+        /// back the number of Get Image submenu items afterwards.
+        /// </summary>
+        private static int EditServerSettings(Settings settings, Action<SettingsForm> edit)
         {
-            Settings settings = Servers("settings", "main");
             settings.Save();
             using (var taskbar = new SwivelTaskbar(settings))
             {
@@ -213,12 +215,21 @@ namespace Tests
                     if (form != null)
                     {
                         Support.Call(form, "BtnAddClick", null, EventArgs.Empty);
-                        Support.Field<TextBox>(form, "txtName").Text = "second";
-                        Support.Call(form, "BtnOKClick", null, EventArgs.Empty);
+                        edit(form);
                     }
                 });
-                Assert.Equal(4, Support.Field<MenuItem>(taskbar, "getImageItem").MenuItems.Count);
+                return Support.Field<MenuItem>(taskbar, "getImageItem").MenuItems.Count;
             }
+        }
+
+        [Fact]
+        public void ServerSettingsOkSavesTheServersAndTheMenuFollows()
+        {
+            Assert.Equal(4, EditServerSettings(Servers("settings", "main"), form =>
+            {
+                Support.Field<TextBox>(form, "txtName").Text = "second";
+                Support.Call(form, "BtnOKClick", null, EventArgs.Empty);
+            }));
             var stored = new Settings();
             stored.Load();
             Assert.Equal(new[] { "main", "second" }, stored.ServerNames);
@@ -228,21 +239,12 @@ namespace Tests
         public void ServerSettingsCancelLeavesTheSettingsAsTheyWere()
         {
             Settings settings = Servers("settings", "main");
-            settings.Save();
-            using (var taskbar = new SwivelTaskbar(settings))
+            Assert.Equal(0, EditServerSettings(settings, form =>
             {
-                Support.RunWithTimer(() => Support.Call(taskbar, "SettingsItemClick", null, EventArgs.Empty), () =>
-                {
-                    var form = Support.OpenForm<SettingsForm>();
-                    if (form != null)
-                    {
-                        Support.Call(form, "BtnAddClick", null, EventArgs.Empty);
-                        Support.Call(form, "BtnRemoveClick", null, EventArgs.Empty);
-                        Support.Call(form, "BtnRemoveClick", null, EventArgs.Empty);
-                        form.DialogResult = DialogResult.Cancel;
-                    }
-                });
-            }
+                Support.Call(form, "BtnRemoveClick", null, EventArgs.Empty);
+                Support.Call(form, "BtnRemoveClick", null, EventArgs.Empty);
+                form.DialogResult = DialogResult.Cancel;
+            }));
             var stored = new Settings();
             stored.Load();
             Assert.Equal(new[] { "main" }, stored.ServerNames);
