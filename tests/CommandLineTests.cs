@@ -51,14 +51,31 @@ namespace Tests
             Assert.Equal(0, Support.StoredSettings(home).ServerCount);
         }
 
-        [Fact]
-        public void SettingsFileBesideTheProgramIsStoredOnAPlainStartOnly()
+        private static string CopyOfTheProgram()
         {
             string folder = Support.NewFolder();
             foreach (string file in Directory.GetFiles(Support.Folder))
             {
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             }
+            return folder;
+        }
+
+        [Fact]
+        public void ImportSidWithNoAnswerFromTheDirectoryStoresNothing()
+        {
+            string folder = CopyOfTheProgram();
+            string config = Path.Combine(folder, "SwivelTaskbar.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8080", "127.0.0.1:1"));
+            string home = Support.NewFolder();
+            Assert.Equal(0, Support.RunProgram(home, folder, "-i", "sid=demo"));
+            Assert.Equal(0, Support.StoredSettings(home).ServerCount);
+        }
+
+        [Fact]
+        public void SettingsFileBesideTheProgramIsStoredOnAPlainStartOnly()
+        {
+            string folder = CopyOfTheProgram();
             SettingsTests.TwoServers().ExportSettings(Path.Combine(folder, "SwivelSettings.xml"));
 
             string home = Support.NewFolder();

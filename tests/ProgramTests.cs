@@ -158,7 +158,7 @@ namespace Tests
             using (var taskbar = new SwivelTaskbar(settings))
             {
                 MenuItem getImage = Support.Field<MenuItem>(taskbar, "getImageItem");
-                Assert.Equal(0, getImage.MenuItems.Count);
+                Assert.Empty(getImage.MenuItems);
                 Assert.Equal("main", getImage.Tag);
 
                 settings.AddServer("second");
