@@ -19,6 +19,7 @@ namespace com.CydaLix.Taskbar.Tools
         private const string SERVER_ELEM = "hostname";
         private const string SSL_ELEM = "usingSSL";
         private const string PORT_ELEM = "port";
+        // The service's address: the SSDServer appSetting of the program's .config, else SSD_SERVER.
         private static readonly string SsdServer = ConfigurationManager.AppSettings["SSDServer"] ?? SSD_SERVER;
 
         /// <summary>
