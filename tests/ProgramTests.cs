@@ -105,7 +105,10 @@ namespace Tests
         public void ExitEndsTheTrayProgram()
         {
             Support.RunWithTimer(() => Support.Call(typeof(SwivelTaskbar), "StartTaskbar", Servers("exit", "main")), Exit);
-            Assert.True(Support.Field<SwivelTaskbar>(typeof(SwivelTaskbar), "taskbar").IsDisposed);
+            var taskbar = Support.Field<SwivelTaskbar>(typeof(SwivelTaskbar), "taskbar");
+            Assert.True(taskbar.IsDisposed);
+            // Mono finalizes a tray icon that is still visible at shutdown and the process never ends.
+            Assert.False(Support.Field<NotifyIcon>(taskbar, "notifyIcon").Visible);
         }
 
         [Fact]

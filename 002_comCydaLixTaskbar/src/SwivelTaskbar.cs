@@ -663,8 +663,10 @@ namespace com.CydaLix.Taskbar
 
 		private void ExitItemClick(object sender, EventArgs e)
 		{
-			// Exiting disposes the form, which disposes the components container holding the tray
-			// icon so it leaves the tray, then ends the ApplicationContext loop.
+			// Exiting hides the tray icon so it leaves the tray (Mono finalizes a still-visible icon
+			// again at shutdown), disposes the form and with it the components container holding the
+			// icon, then ends the ApplicationContext loop.
+			notifyIcon.Visible = false;
 			taskbar.Dispose();
 			context.ExitThread();
 		}
