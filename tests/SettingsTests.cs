@@ -135,6 +135,25 @@ namespace Tests
             new Settings().DeleteSettings();
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\CydaLix"));
             Assert.Equal(0, Loaded().ServerCount);
+            // With nothing stored, loading one server leaves it as it was.
+            var server = new ServerSettings("main");
+            Type factory = typeof(Settings).Assembly.GetType("com.CydaLix.Taskbar.Tools.SettingsLoaderFactory");
+            Support.Call(Support.Call(Support.Call(factory, "get_Instance"), "GetLoader"), "LoadServerSettings", server);
+            Assert.Equal("http://localhost:8080/pinsafe", server.Url);
+
+            // The older flat layout has no Servers value.
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KEY))
+            {
+                key.SetValue("Username", "bob");
+                key.SetValue("PermitSelfSigned", 1);
+                key.SetValue("Server", "flat.local");
+                key.SetValue("DirectPort", "81");
+            }
+            new Settings().Delete();
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(KEY))
+            {
+                Assert.Empty(key.GetValueNames());
+            }
         }
 
         [Fact]
@@ -202,7 +221,7 @@ namespace Tests
             settings.ImageScale = 5.0;
             settings.Save();
             Assert.Equal(5.0, Loaded().ImageScale);
-            settings.ImageScale = 0.1;
+            settings.ImageScale = 0.05;
             settings.Save();
             Assert.Equal(1.0, Loaded().ImageScale);
             Assert.Equal(0.1, Settings.ImportSettings(WriteXml("<ImageScalePercent>10</ImageScalePercent>")).ImageScale);

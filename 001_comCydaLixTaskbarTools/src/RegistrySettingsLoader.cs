@@ -130,6 +130,10 @@ namespace com.CydaLix.Taskbar.Tools
         {
             using (var key = OpenKey(false))
             {
+                if (key == null)
+                {
+                    return;
+                }
                 LoadServerSettings(key, serverSet);
             }
         }
@@ -175,7 +179,7 @@ namespace com.CydaLix.Taskbar.Tools
                 {
                     return;
                 }
-                swivel.DeleteSubKeyTree(PINSAFE_TASKBAR);         
+                swivel.DeleteSubKeyTree(PINSAFE_TASKBAR, false);
                 var empty = swivel.SubKeyCount == 0 && swivel.ValueCount == 0;
                 // Closed before the parent deletes it.
                 swivel.Close();
@@ -198,8 +202,9 @@ namespace com.CydaLix.Taskbar.Tools
                 // values.
                 serverKey.SetValue(CONNECTION_TYPE, serverSet.ConnectionType);
                 serverKey.SetValue(SERVER, serverSet.Server);
-                serverKey.SetValue(PORT, serverSet.Port);
-                serverKey.SetValue(PATH, serverSet.Path);
+                // The older flat layout may hold no port or path for its connection type.
+                serverKey.SetValue(PORT, serverSet.Port ?? "");
+                serverKey.SetValue(PATH, serverSet.Path ?? "");
                 serverKey.SetValue(SSL_ENABLED, serverSet.SslEnabled ? 1 : 0);
                 serverKey.SetValue(TLS_TYPE, serverSet.TlsType.ToString());
                 serverKey.SetValue(USE_AUTOMATIC_PROXY, serverSet.UseAutomaticProxy ? 1 : 0);
@@ -271,8 +276,8 @@ namespace com.CydaLix.Taskbar.Tools
                     double imageScaleDouble;
                     if (double.TryParse(imageScale.ToString(), out imageScaleDouble))
                     {
-                        // The lower bound is exclusive here, while XML import accepts exactly 10.
-                        if (imageScaleDouble > 10.0 && imageScaleDouble <= 500.0)
+                        // The same 10 to 500 bounds as XML import.
+                        if (imageScaleDouble >= 10.0 && imageScaleDouble <= 500.0)
                         {
                             settings.ImageScale = imageScaleDouble / 100.0;
                         }
@@ -426,31 +431,31 @@ namespace com.CydaLix.Taskbar.Tools
         }
 
         /// <summary>
-        /// Removes the known values for both the listed-server layout and the older flat layout.
-        /// DeleteValue without a second argument throws if a value is absent.
+        /// Removes the known values for both the listed-server layout and the older flat layout;
+        /// a value that is absent is skipped.
         /// </summary>
         public void DeleteSettings(Settings settings)
         {
             using (var key = OpenKey(true))
             {
                 settings.Clear();
-                key.DeleteValue(USERNAME);
-                key.DeleteValue(PERMIT_SELF_SIGNED);
+                key.DeleteValue(USERNAME, false);
+                key.DeleteValue(PERMIT_SELF_SIGNED, false);
             
                 var servers = (string[])key.GetValue(SERVERS, null);
-                key.DeleteValue(SERVERS);
+                key.DeleteValue(SERVERS, false);
                 if (servers == null || servers.Length == 0)
                 {
-                    key.DeleteValue(CONNECTION_TYPE);
-                    key.DeleteValue(SERVER);
-                    key.DeleteValue(DIRECT_PORT);
-                    key.DeleteValue(DIRECT_PATH);
-                    key.DeleteValue(IIS_PORT);
-                    key.DeleteValue(IIS_PATH);
-                    key.DeleteValue(ISA_PORT);
-                    key.DeleteValue(PROXIED_PORT);
-                    key.DeleteValue(PROXIED_PATH);
-                    key.DeleteValue(SSL_ENABLED);
+                    key.DeleteValue(CONNECTION_TYPE, false);
+                    key.DeleteValue(SERVER, false);
+                    key.DeleteValue(DIRECT_PORT, false);
+                    key.DeleteValue(DIRECT_PATH, false);
+                    key.DeleteValue(IIS_PORT, false);
+                    key.DeleteValue(IIS_PATH, false);
+                    key.DeleteValue(ISA_PORT, false);
+                    key.DeleteValue(PROXIED_PORT, false);
+                    key.DeleteValue(PROXIED_PATH, false);
+                    key.DeleteValue(SSL_ENABLED, false);
                     return;
                 }
                 foreach (string server in servers)

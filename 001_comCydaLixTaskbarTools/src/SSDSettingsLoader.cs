@@ -97,8 +97,8 @@ namespace com.CydaLix.Taskbar.Tools
         {
             try
             {
-                WebClient client = new WebClient();
                 // The ID is appended to the query string without URL encoding.
+                using (WebClient client = new WebClient())
                 using (Stream responseStream = client.OpenRead(SsdServer + serverId))
                 {
                     if (responseStream == null)
