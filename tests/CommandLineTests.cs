@@ -89,6 +89,7 @@ namespace Tests
             Process noRegistry = Support.StartProgram(other, folder, "-n");
             Assert.False(noRegistry.WaitForExit(5000));
             noRegistry.Kill();
+            Assert.False(Directory.Exists(Path.Combine(other, ".mono", "registry", "CurrentUser", "software", "cydalix")));
             Assert.False(Support.StoredSettings(other).Contains("main"));
         }
     }

@@ -288,6 +288,8 @@ namespace Tests
             Assert.True(stub.WaitForLine("/pinsafe/SCImage user=imagetype"));
             Support.Call(window, "ImgIndexClick", null, EventArgs.Empty);
             Assert.True(stub.WaitForLine("/pinsafe/DCIndexImage user=imagetype"));
+            // Laying out the first image fetches no other.
+            Assert.Equal(1, stub.Count("/pinsafe/SCImage user=imagetype"));
         }
 
         [Fact]
@@ -382,6 +384,28 @@ namespace Tests
                 }
             });
             Assert.True(shown && closed);
+        }
+
+        [Fact]
+        public void ShowOptionWithNothingConfiguredShowsTheStringFromTheSettingsJustMade()
+        {
+            bool asked = false;
+            Support.RunWithTimer(() => Support.Call(typeof(SwivelTaskbar), "ShowString", new Settings(), null, "unconfigured"), () =>
+            {
+                var form = Support.OpenForm<SettingsForm>();
+                if (form != null && !asked)
+                {
+                    asked = true;
+                    Support.Call(form, "BtnAddClick", null, EventArgs.Empty);
+                    Support.Call(form, "BtnOKClick", null, EventArgs.Empty);
+                }
+                else if (stub.HasLine("/pinsafe/SCImage user=unconfigured"))
+                {
+                    SecurityString.GetInstance(null)?.Close();
+                }
+            });
+            Assert.True(asked);
+            Assert.True(stub.HasLine("/pinsafe/SCImage user=unconfigured"));
         }
 
         [Fact]

@@ -41,9 +41,14 @@ namespace Tests
 
         public bool HasLine(string text)
         {
+            return Count(text) > 0;
+        }
+
+        public int Count(string text)
+        {
             lock (lines)
             {
-                return lines.Any(l => l.Contains(text));
+                return lines.Count(l => l.Contains(text));
             }
         }
 

@@ -345,8 +345,9 @@ namespace com.CydaLix.Taskbar.Tools
             Username = DeserializeElement(root, USERNAME);
             PermitSelfSigned = DeserializeBoolElement(root, PERMIT_SELF_SIGNED, true);
             RemoveDomain = DeserializeBoolElement(root, REMOVE_DOMAIN, true);
-            ImageLocationX = DeserializeIntElement(root, IMAGE_LOCATION_X);
-            ImageLocationY = DeserializeIntElement(root, IMAGE_LOCATION_Y);
+            // The fields, not the properties, so an import stores nothing until Save.
+            imageLocationX = DeserializeIntElement(root, IMAGE_LOCATION_X);
+            imageLocationY = DeserializeIntElement(root, IMAGE_LOCATION_Y);
             CloseDelay = DeserializeIntElement(root, CLOSE_DELAY);
             HelpUrl = DeserializeElement(root, HELP_URL);
             ResetPinUrl = DeserializeElement(root, RESET_PIN_URL);

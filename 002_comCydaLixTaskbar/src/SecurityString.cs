@@ -278,7 +278,7 @@ namespace com.CydaLix.Taskbar
                 ClientSize = formSize;
                 
                 // Since imageWidth is at least the default panel width, this holds only for images
-                // narrower than the panel. Wider images keep their previous Dock and size.
+                // narrower than the panel. Wider images fill the panel again, as when first shown.
                 if (swivelImage.OriginalWidth < imageWidth) //To fix the size of the image if it wont fit inside the normal size (e.g. if it was scaled < 100% previously)
                 {
                     swivelImage.Dock = DockStyle.None;
@@ -287,6 +287,10 @@ namespace com.CydaLix.Taskbar
                     pnlImage.Height = imageSectionHeight;
                     swivelImage.Top = 0;
                     swivelImage.Left = (pnlImage.Width - swivelImage.Width) / 2;
+                }
+                else
+                {
+                    swivelImage.Dock = DockStyle.Fill;
                 }
             }
 
@@ -303,8 +307,6 @@ namespace com.CydaLix.Taskbar
                 pnlImage.Top = 0;
             }
             pnlControls.Top = pnlImage.Bottom + 1;
-            // Every layout pass ends with a fresh download.
-            RefreshImage();
         }
 
         private void InitializeComponent()
@@ -530,6 +532,7 @@ namespace com.CydaLix.Taskbar
                     // The title carries the user only when a border, and so a title bar, is shown.
                     Text = "Swivel Security String (" + Username + ")";
                 }
+                swivelImage.ImageError -= SwivelImageImageError;
                 swivelImage.ImageError += SwivelImageImageError;
                 swivelImage.RefreshImage();
                 // Any exception while starting the refresh is swallowed and reported only as
@@ -896,7 +899,7 @@ namespace com.CydaLix.Taskbar
             }
             // Shell execute lets ProgramToRun be a document as well as an executable. %USER% is
             // replaced with settings.Username, not the name typed in the user box.
-            var process = new Process
+            using (var process = new Process
                               {
                                   StartInfo =
                                       {
@@ -905,8 +908,10 @@ namespace com.CydaLix.Taskbar
                                           WorkingDirectory = settings.ProgramWorkingDirectory,
                                           Arguments = settings.ProgramArguments.Replace("%USER%", settings.Username)
                                       }
-                              };
-            process.Start();
+                              })
+            {
+                process.Start();
+            }
         }
     }
 }

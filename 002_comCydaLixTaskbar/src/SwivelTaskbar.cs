@@ -589,9 +589,11 @@ namespace com.CydaLix.Taskbar
             pi.WorkingDirectory = settings.ProgramWorkingDirectory;
             // The "%USER%" token in the arguments becomes the stored username.
             pi.Arguments = settings.ProgramArguments.Replace("%USER%", settings.Username);
-            var p = new Process();
-            p.StartInfo = pi;
-            p.Start();
+            using (var p = new Process())
+            {
+                p.StartInfo = pi;
+                p.Start();
+            }
         }
 
 		private void SettingsItemClick(object sender, EventArgs e)
@@ -673,11 +675,11 @@ namespace com.CydaLix.Taskbar
 
 		private void SettingsTimerTick(object sender, EventArgs e)
 		{
-            // This fires once after startup and then disables itself, opening the settings form if
-            // nothing is configured yet.
+            // This fires once after startup: it disables itself first, so it does not tick again while
+            // the settings form it opens, if nothing is configured yet, is shown modally.
+            settingsTimer.Enabled = false;
             if( !settings.Configured )
                 SettingsItemClick(null, null);
-            settingsTimer.Enabled = false;
 		}
 
 		private void MnuHelpClick(object sender, EventArgs e)
