@@ -12,7 +12,7 @@ using com.CydaLix.Taskbar.Properties;
 namespace com.CydaLix.Taskbar
 {
 	/// <summary>
-	///  任务栏程序图标和菜单的“程序入口”。
+	/// The program's entry point, and the form that holds its tray icon and menu.
 	/// </summary>
 	public class SwivelTaskbar : Form
 	{
@@ -25,20 +25,20 @@ namespace com.CydaLix.Taskbar
 		private MenuItem exitItem;
 		private System.Windows.Forms.Timer settingsTimer;
 		private IContainer components;
-		private static Mutex m;
+		private static Mutex mutex;
 
 		private static SwivelTaskbar taskbar;
 		private static ApplicationContext context;
 		private readonly Settings settings;
 		private SettingsForm setForm;
-		private MenuItem exitSeparator;
+		private MenuItem settingsSeparator;
 		private MenuItem mnuHelp;
-		private MenuItem menuItem2;
+		private MenuItem helpSeparator;
 		private MenuItem mnuAbout;
-		private MenuItem menuItem3;
+		private MenuItem exitSeparator;
 		private MenuItem mnuGetIndex;
 		private MenuItem mnuGetMessage;
-		private MenuItem menuItem5;
+		private MenuItem imageSeparator;
 
 	    public SwivelTaskbar(Settings settings)
 		{
@@ -49,7 +49,7 @@ namespace com.CydaLix.Taskbar
 		
 
 		/// <summary>
-		/// 清理所有正在使用的资源。
+		/// Clean up any resources being used.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
@@ -74,13 +74,13 @@ namespace com.CydaLix.Taskbar
             this.getImageItem = new System.Windows.Forms.MenuItem();
             this.mnuGetIndex = new System.Windows.Forms.MenuItem();
             this.mnuGetMessage = new System.Windows.Forms.MenuItem();
-            this.menuItem5 = new System.Windows.Forms.MenuItem();
+            this.imageSeparator = new System.Windows.Forms.MenuItem();
             this.settingsItem = new System.Windows.Forms.MenuItem();
-            this.exitSeparator = new System.Windows.Forms.MenuItem();
+            this.settingsSeparator = new System.Windows.Forms.MenuItem();
             this.mnuHelp = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.helpSeparator = new System.Windows.Forms.MenuItem();
             this.mnuAbout = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.exitSeparator = new System.Windows.Forms.MenuItem();
             this.exitItem = new System.Windows.Forms.MenuItem();
             this.settingsTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
@@ -99,13 +99,13 @@ namespace com.CydaLix.Taskbar
             this.getImageItem,
             this.mnuGetIndex,
             this.mnuGetMessage,
-            this.menuItem5,
+            this.imageSeparator,
             this.settingsItem,
-            this.exitSeparator,
+            this.settingsSeparator,
             this.mnuHelp,
-            this.menuItem2,
+            this.helpSeparator,
             this.mnuAbout,
-            this.menuItem3,
+            this.exitSeparator,
             this.exitItem});
             //
             // getImageItem
@@ -127,10 +127,10 @@ namespace com.CydaLix.Taskbar
             this.mnuGetMessage.Text = "Request Security String";
             this.mnuGetMessage.Click += new System.EventHandler(this.MnuGetMessageClick);
             //
-            // menuItem5
+            // imageSeparator
             //
-            this.menuItem5.Index = 3;
-            this.menuItem5.Text = "-";
+            this.imageSeparator.Index = 3;
+            this.imageSeparator.Text = "-";
             //
             // settingsItem
             //
@@ -138,10 +138,10 @@ namespace com.CydaLix.Taskbar
             this.settingsItem.Text = "Server Settings...";
             this.settingsItem.Click += new System.EventHandler(this.SettingsItemClick);
             //
-            // exitSeparator
+            // settingsSeparator
             //
-            this.exitSeparator.Index = 5;
-            this.exitSeparator.Text = "-";
+            this.settingsSeparator.Index = 5;
+            this.settingsSeparator.Text = "-";
             //
             // mnuHelp
             //
@@ -149,10 +149,10 @@ namespace com.CydaLix.Taskbar
             this.mnuHelp.Text = "Command line options...";
             this.mnuHelp.Click += new System.EventHandler(this.MnuHelpClick);
             //
-            // menuItem2
+            // helpSeparator
             //
-            this.menuItem2.Index = 7;
-            this.menuItem2.Text = "-";
+            this.helpSeparator.Index = 7;
+            this.helpSeparator.Text = "-";
             //
             // mnuAbout
             //
@@ -160,10 +160,10 @@ namespace com.CydaLix.Taskbar
             this.mnuAbout.Text = "About SwivelTaskbar...";
             this.mnuAbout.Click += new System.EventHandler(this.MnuAboutClick);
             //
-            // menuItem3
+            // exitSeparator
             //
-            this.menuItem3.Index = 9;
-            this.menuItem3.Text = "-";
+            this.exitSeparator.Index = 9;
+            this.exitSeparator.Text = "-";
             //
             // exitItem
             //
@@ -320,7 +320,7 @@ namespace com.CydaLix.Taskbar
                 // The named mutex is created owned so a second taskbar instance finds it already
                 // held and exits. Command-line actions that do not start the taskbar skip this
                 // check.
-                m = new Mutex(true, "SwivelTaskbar", out res);
+                mutex = new Mutex(true, "SwivelTaskbar", out res);
                 if (!res)
                 {
                     MessageBox.Show(Resources.Already_Running, Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -330,7 +330,7 @@ namespace com.CydaLix.Taskbar
 			}
 			// Keeps the mutex alive until Main returns; otherwise it could be collected while the
 			// message loop runs and a second instance could start.
-			GC.KeepAlive(m);
+			GC.KeepAlive(mutex);
 		}
 		#endregion
 
