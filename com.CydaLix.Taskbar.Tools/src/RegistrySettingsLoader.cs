@@ -299,18 +299,18 @@ namespace com.CydaLix.Taskbar.Tools
                 if (servers == null || servers.Length == 0)
                 {
                     ss = new ServerSettings("default");
-                    object type2 = key.GetValue(CONNECTION_TYPE, 0);
-                    if (type2 == null)
+                    object connectionType = key.GetValue(CONNECTION_TYPE, 0);
+                    if (connectionType == null)
                     {
                         ss.ConnectionType = ServerType.Direct;
                     }
-                    else if (type2 is int)
+                    else if (connectionType is int)
                     {
-                        ss.ConnectionType = (ServerType)((int)type2);
+                        ss.ConnectionType = (ServerType)((int)connectionType);
                     }
                     else
                     {
-                        ss.ConnectionType = (ServerType)Enum.Parse(typeof(ServerType), type2.ToString(), true);
+                        ss.ConnectionType = (ServerType)Enum.Parse(typeof(ServerType), connectionType.ToString(), true);
                     }
                     ss.Server = (string)key.GetValue(SERVER, "");
                     switch (ss.ConnectionType)

@@ -103,12 +103,12 @@ namespace com.CydaLix.Taskbar.Tools
         {
             get
             {
-                var servers = new string[ServerCount];
+                var names = new string[ServerCount];
                 for (int i = 0; i < ServerCount; i++)
                 {
-                    servers[i] = ((ServerSettings)this.servers[i]).Name;
+                    names[i] = ((ServerSettings)servers[i]).Name;
                 }
-                return servers;
+                return names;
             }
         }
             
@@ -352,10 +352,10 @@ namespace com.CydaLix.Taskbar.Tools
             HelpUrl = DeserializeElement(root, HELP_URL);
             ResetPinUrl = DeserializeElement(root, RESET_PIN_URL);
             ShowBorder = DeserializeBoolElement(root, SHOW_BORDER, true);
-            double imageScale = DeserializeFloatElement(root, IMAGE_SCALE_PERCENT, 100.0);
+            double imageScalePercent = DeserializeFloatElement(root, IMAGE_SCALE_PERCENT, 100.0);
             // Percentages outside 10 to 500 fall back to 100%, e.g. "250" becomes 2.5 and "5"
             // becomes 1.0.
-            ImageScale = (imageScale >= 10.0 && imageScale <= 500.0) ? imageScale/100.0 : 1.0;
+            ImageScale = (imageScalePercent >= 10.0 && imageScalePercent <= 500.0) ? imageScalePercent/100.0 : 1.0;
             ProgramToRun = DeserializeElement(root, PROGRAM_TO_RUN);
             ProgramArguments = DeserializeElement(root, PROGRAM_ARGUMENTS);
             ProgramWorkingDirectory = DeserializeElement(root, PROG_WORKING_DIR);
