@@ -530,7 +530,7 @@ namespace com.CydaLix.Taskbar
                 else if (settings.ShowBorder)
                 {
                     // The title carries the user only when a border, and so a title bar, is shown.
-                    Text = "Swivel Security String (" + Username + ")";
+                    Text = FORM_TITLE + " (" + Username + ")";
                 }
                 swivelImage.ImageError -= SwivelImageImageError;
                 swivelImage.ImageError += SwivelImageImageError;
