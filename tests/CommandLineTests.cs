@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The command-line settings jobs, each run as the built program with a HOME of its own.
+    /// The command-line options that export, import and clear the settings, each run as the built
+    /// program with a HOME of its own.
     /// </summary>
     [Collection("stub")]
     public class CommandLineTests

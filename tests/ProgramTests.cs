@@ -12,7 +12,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The program's jobs through its own classes as Main joins them, against the stand-in server.
+    /// The tray program and its windows through its own classes as Main joins them, against the
+    /// stand-in server.
     /// </summary>
     [Collection("stub")]
     public class ProgramTests : IDisposable
