@@ -102,11 +102,50 @@ namespace Tests
             Assert.True(taskbar.IsDisposed);
         }
 
-        [Fact]
-        public void ExitEndsTheTrayProgram()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ExitEndsTheTrayProgram(bool imageOpen)
         {
-            Support.RunWithTimer(() => Support.Call(typeof(SwivelTaskbar), "StartTaskbar", Servers("exit", "main")), Exit);
+            Settings settings = Servers("exit", "main");
+            settings.CloseDelay = 0;
+            bool ended = true;
+            int ticksAfterExit = 0;
+            Support.RunWithTimer(() => Support.Call(typeof(SwivelTaskbar), "StartTaskbar", settings), () =>
+            {
+                var tray = Support.Field<SwivelTaskbar>(typeof(SwivelTaskbar), "taskbar");
+                if (tray.IsDisposed)
+                {
+                    if (++ticksAfterExit > 20)
+                    {
+                        // The tray's loop goes on after Exit: end it here, so that the test fails instead of hanging.
+                        ended = false;
+                        Support.Field<ApplicationContext>(typeof(SwivelTaskbar), "context").ExitThread();
+                    }
+                }
+                else if (!imageOpen)
+                {
+                    Exit();
+                }
+                else
+                {
+                    // Exit is chosen while Get Image shows the security-string window modally.
+                    Support.RunWithTimer(() => Support.Call(tray, "NotifyIconDoubleClick", null, EventArgs.Empty), () =>
+                    {
+                        SecurityString image = Support.OpenForm<SecurityString>();
+                        if (!tray.IsDisposed && image != null)
+                        {
+                            Exit();
+                        }
+                        else if (image != null && ++ticksAfterExit > 20)
+                        {
+                            image.Close();
+                        }
+                    });
+                }
+            });
             var taskbar = Support.Field<SwivelTaskbar>(typeof(SwivelTaskbar), "taskbar");
+            Assert.True(ended);
             Assert.True(taskbar.IsDisposed);
             // Mono finalizes a tray icon that is still visible at shutdown and the process never ends.
             Assert.False(Support.Field<NotifyIcon>(taskbar, "notifyIcon").Visible);

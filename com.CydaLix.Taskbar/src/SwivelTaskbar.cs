@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -575,6 +576,7 @@ namespace com.CydaLix.Taskbar
 			    {
 			        if( type == RunType.OnShow ) RunExternalProgram();
 			        image.ShowDialog();
+			        if( IsDisposed ) context.ExitThread();
 			    }
 			}
 			else 
@@ -610,6 +612,7 @@ namespace com.CydaLix.Taskbar
 			}
 			else if( setForm.ShowDialog(this) == DialogResult.OK )
 				UpdateMenu();
+			if( IsDisposed ) context.ExitThread();
 		}
 
 		private void UpdateMenu()
@@ -666,9 +669,13 @@ namespace com.CydaLix.Taskbar
 		private void ExitItemClick(object sender, EventArgs e)
 		{
 			// Exiting hides the tray icon so it leaves the tray (Mono finalizes a still-visible icon
-			// again at shutdown), disposes the form and with it the components container holding the
-			// icon, then ends the ApplicationContext loop.
+			// again at shutdown), closes the windows the tray has open, disposes the form and with it
+			// the components container holding the icon, then ends the ApplicationContext loop. Under
+			// Mono that ends the loop only while no dialog runs, so a tray dialog that returns to a
+			// disposed form ends it again.
 			notifyIcon.Visible = false;
+			foreach( Form form in new ArrayList(Application.OpenForms) )
+				form.Close();
 			taskbar.Dispose();
 			context.ExitThread();
 		}
@@ -686,18 +693,21 @@ namespace com.CydaLix.Taskbar
 		{
 			var help = new HelpForm();
 			help.ShowDialog(this);
+			if( IsDisposed ) context.ExitThread();
 		}
 
 		private void MnuSelectClick(object sender, EventArgs e)
 		{
 			var form = new ServersForm(settings);
 			form.ShowDialog(this);
+			if( IsDisposed ) context.ExitThread();
 		}
 
 		private void MnuAboutClick(object sender, EventArgs e)
 		{
 			var about = new AboutBox();
 			about.ShowDialog();
+			if( IsDisposed ) context.ExitThread();
 		}
 
 		private void MnuGetIndexClick(object sender, EventArgs e)
